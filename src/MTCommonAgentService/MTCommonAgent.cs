@@ -482,7 +482,7 @@ namespace PRIRONOR.Common.AgentService
                         Directory.CreateDirectory(settings.BackupDir);
                     }
 
-                    String file = settings.BackupDir + "\\" + DateTime.Now.ToString("yyyyMMddHHmmssfff");
+                    String file = Path.Combine(settings.BackupDir, DateTime.Now.ToString("yyyyMMddHHmmssfff"));
                     String file1 = file;
                     Int32 i = 0;
                     while (File.Exists(file + ".zip"))
@@ -540,7 +540,7 @@ namespace PRIRONOR.Common.AgentService
 
                 ListFile.Add(taskFile);
 
-                String path = Path.GetDirectoryName(taskFile) + "\\";
+                String path = Path.GetDirectoryName(taskFile) + Path.DirectorySeparatorChar;
                 //读取TASK
                 MTStdDataExchange.Entity.MT_TASK_ALL TASK = MTStdDataExchange.DataInput.MTCommonDataInput.TaskInput(taskFile);
 
@@ -625,7 +625,7 @@ namespace PRIRONOR.Common.AgentService
 
         public MTCommonAgent()
         {
-            this.ConfigFile = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "MTCommonAgent.exe.config";
+            this.ConfigFile = Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "MTCommonAgent.exe.config");
 
             //获取组件名称
             ExportMetadataAttribute[] exa = this.GetType().GetCustomAttributes(typeof(ExportMetadataAttribute), true) as ExportMetadataAttribute[];
@@ -688,6 +688,7 @@ namespace PRIRONOR.Common.AgentService
             {
                 //线程启动日志文件
                 Thread thead = new Thread(this.TheadLogFile);
+                thead.IsBackground = true;
                 thead.Start();
 
                 //初始化

@@ -6,7 +6,6 @@ using PRIRONOR.Common.AgentInterface;
 using PRIRONOR.Framework.LogManager;
 using System.ServiceModel.Channels;
 using PRIRONOR.Common.AgentParams;
-using PRIRONOR.Common.AgentInterface.DataExchange;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace PRIRONOR.Common.AgentService

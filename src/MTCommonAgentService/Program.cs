@@ -1,0 +1,12 @@
+using System.ServiceProcess;
+
+namespace PRIRONOR.Common.AgentService
+{
+    static class Program
+    {
+        static void Main()
+        {
+            ServiceBase.Run(new MTCommonAgentService());
+        }
+    }
+}
