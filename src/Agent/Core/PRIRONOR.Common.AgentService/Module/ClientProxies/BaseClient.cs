@@ -29,7 +29,7 @@ namespace PRIRONOR.Common.AgentService
         {
             if (Object.ReferenceEquals(obj, null)) { return 0; }
 
-            return obj.Metadata["ModuleID"].GetHashCode();
+            return 0; //ModuleID或ModuleType相同即相等，哈希不能只取ModuleID
         }
     }
 }
