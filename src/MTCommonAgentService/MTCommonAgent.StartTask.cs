@@ -34,7 +34,17 @@ namespace PRIRONOR.Common.AgentService
 
                     //异步执行任务
                     ExecuteTask h = new ExecuteTask(component.ExecuteTask);
-                    h.BeginInvoke(task, null, null);
+                    h.BeginInvoke(task, ar =>
+                    {
+                        try
+                        {
+                            h.EndInvoke(ar);
+                        }
+                        catch (Exception ex) //组件未报告即抛出：按任务错误处理
+                        {
+                            this.TaskErrorTask(component, new CommonAgentTaskParams { TaskID = task.TaskID, TaskType = task.TaskType, TaskStatus = TaskStatusEnum.ERROR, ErrorCode = ErrorCodeEnum.ERROR, ErrorMessage = ex.Message });
+                        }
+                    }, null);
                 }
             }
             catch (Exception ex)

@@ -70,10 +70,13 @@ namespace PRIRONOR.Common.AgentService
             MTLogger.WriteLog("MTCommAgent Task Error Task", LogLevel.Debug); //日志
 
             this.RunningTask = false;
+            this._waitHandle.WaitOne(); //线程同步
+            this._waitHandle.Reset();
             if (this.RunningTasks.ContainsKey(e.TaskType))
             {
                 this.RunningTasks.Remove(e.TaskType);
             }
+            this._waitHandle.Set();
 
             this.SetTaskStatus(e.TaskID, e.TaskType, TaskStatusEnum.ERROR); //设置错误状态
 
@@ -91,10 +94,13 @@ namespace PRIRONOR.Common.AgentService
             MTLogger.WriteLog("MTCommAgent Task Complete Task", LogLevel.Debug); //日志        
 
             this.RunningTask = false;
+            this._waitHandle.WaitOne(); //线程同步
+            this._waitHandle.Reset();
             if (this.RunningTasks.ContainsKey(e.TaskType))
             {
                 this.RunningTasks.Remove(e.TaskType);
             }
+            this._waitHandle.Set();
 
             e.TaskStatus = TaskStatusEnum.COMPLETED;
             this.SetTaskStatus(e.TaskID, e.TaskType, TaskStatusEnum.COMPLETED); //设置任务完成状态
@@ -440,6 +446,10 @@ namespace PRIRONOR.Common.AgentService
         {
             try
             {
+                //线程同步
+                this._waitHandle.WaitOne();
+                this._waitHandle.Reset();
+
                 this._CurrentTasks.Where(o => o.TaskID == taskID && o.TaskType == taskType).Single().TaskStatus = status;
 
                 if (status == TaskStatusEnum.PENDING || status == TaskStatusEnum.ERROR) //挂起，错误移除任务
@@ -449,6 +459,10 @@ namespace PRIRONOR.Common.AgentService
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                this._waitHandle.Set();
             }
         }
 
@@ -466,7 +480,10 @@ namespace PRIRONOR.Common.AgentService
                 GeneralSettings settings = ConfigManager.ReadConfig<GeneralSettings>(this.ConfigFile);
 
                 //备份文件
+                this._waitHandle.WaitOne(); //线程同步
+                this._waitHandle.Reset();
                 CommonAgentIOParams task = _CurrentTasks.Where(o => o.TaskID == taskID && o.TaskType == taskType).SingleOrDefault();
+                this._waitHandle.Set();
                 if (task == null)
                 {
                     return;
@@ -664,7 +681,7 @@ namespace PRIRONOR.Common.AgentService
                 tasks.AddRange(this._CurrentTasks);
                 foreach (int i in this._CurrentWaitingTasks.Keys)
                 {
-                    tasks.AddRange(this._CurrentWaitingTasks[i].ToList());
+                    tasks.AddRange(this._CurrentWaitingTasks[i].Except(tasks).ToList()); //等待的任务已在当前任务列表中
                 }
             }
             catch (Exception ex)
@@ -777,7 +794,10 @@ namespace PRIRONOR.Common.AgentService
                 this.Running = false;
 
                 this.RaiseEventStop(new CommonAgentRunParams());
+                this._waitHandle.WaitOne(); //线程同步
+                this._waitHandle.Reset();
                 this._CurrentTasks.Clear();
+                this._waitHandle.Set();
                 //停止WCF
                 if (this._ServiceHost != null)
                 {

@@ -32,14 +32,14 @@ namespace PRIRONOR.Common.AgentService
         
         private Dictionary<int, WCFCallback> _lstClient;
 
-        private ManualResetEvent _waitHandle;
+        private AutoResetEvent _waitHandle;
         #endregion
 
         #region Constructor / Destructor
         public WCFServer()
         {
             _lstClient = new Dictionary<int, WCFCallback>();
-            _waitHandle = new ManualResetEvent(true);
+            _waitHandle = new AutoResetEvent(true);
         }
         #endregion
 
@@ -286,7 +286,6 @@ namespace PRIRONOR.Common.AgentService
                 {
                     return new List<CommonAgentIOParams>();
                 }
-                return OnGetTasks();
             }
             catch (Exception ex)
             {
@@ -296,6 +295,7 @@ namespace PRIRONOR.Common.AgentService
             {
                 _waitHandle.Set();
             }
+            return OnGetTasks(); //outside _waitHandle: the agent broadcasts while holding its own handle
         }
 
         public void Connect()

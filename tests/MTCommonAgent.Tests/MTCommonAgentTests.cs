@@ -144,8 +144,24 @@ namespace PRIRONOR.Common.AgentService.Tests
         {
             Start();
             ManualResetEventSlim release = Hold("T3", () => DropTask("T3"));
-            Assert.Contains(_client.Server.GetTasks(), o => o.TaskID == "T3");
+            HandIn("T5", 1); //waits behind T3
+            List<CommonAgentIOParams> tasks = _client.Server.GetTasks();
+            Assert.Contains(tasks, o => o.TaskID == "T3");
+            Assert.Single(tasks, o => o.TaskID == "T5");
             release.Set();
+
+            //a client lists the tasks while the agent, holding its handle, raises TaskWaiting for a new one
+            Thread lister = new Thread(() => _client.Server.GetTasks());
+            _agent.EventAggregator.GetEvent<TaskWaitingEvent>().Subscribe((sender, e) =>
+            {
+                if (sender == _agent && e.TaskID == "T4")
+                {
+                    lister.Start();
+                    Thread.Sleep(1000);
+                }
+            });
+            HandIn("T4", 1);
+            Assert.True(lister.Join(5000));
         }
 
         [Fact]
@@ -197,6 +213,19 @@ namespace PRIRONOR.Common.AgentService.Tests
             release.Set();
             Assert.True(Has(_client.WaitFor("A", r => Has(r, "ErrorTask")), "ErrorTask"));
             Assert.True(Has(_client.WaitFor("B", r => Has(r, "StartTask")), "StartTask"));
+
+            //C's component throws out of ExecuteTask: C ends in ErrorTask and D still runs
+            _agent.EventAggregator.GetEvent<StartTaskEvent>().Subscribe((sender, e) =>
+            {
+                if (sender is ITaskComponent && e.TaskID == "C")
+                {
+                    throw new IOException("device lost");
+                }
+            });
+            HandIn("C", 1);
+            HandIn("D", 1);
+            Assert.True(Has(_client.WaitFor("C", r => Has(r, "ErrorTask")), "ErrorTask"));
+            Assert.True(Has(_client.WaitFor("D", r => Has(r, "StartTask")), "StartTask"));
         }
 
         [Fact]
