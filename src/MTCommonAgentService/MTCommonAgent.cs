@@ -922,8 +922,8 @@ namespace PRIRONOR.Common.AgentService
 
             if (Directory.Exists(dataPath))
             {
-                DirectoryInfo папка = new DirectoryInfo(dataPath);
-                FileSystemInfo[] fils = папка.GetFileSystemInfos();
+                DirectoryInfo dir = new DirectoryInfo(dataPath);
+                FileSystemInfo[] fils = dir.GetFileSystemInfos();
                 for (Int32 I = 0; I < fils.Length; I++)
                 {
                     TimeSpan ts = DateTime.Now.Subtract(fils[I].LastWriteTime);
